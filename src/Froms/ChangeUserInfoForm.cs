@@ -178,7 +178,7 @@ namespace norsanor.Froms
                         if (!string.IsNullOrEmpty(passwordBox.Text) && Vars.Instance.save_user)
                         {
                             Vars.Instance.Password = passwordBox.Text;
-                            norsanor.Config.Save_config(false);
+                            Config.Save_config(false);
                         }
 
                         this.Close();
