@@ -45,5 +45,21 @@ namespace norsanor.Tests
                 Assert.Equal("axrdp", loaded.rdp_tool);
             });
         }
+
+        [Fact]
+        public void SettingShowsTheAutostartInForceAndSavesIt()
+        {
+            Run(null, () =>
+            {
+                Vars.Instance.autostart = true;
+                using (var setting = new Setting())
+                {
+                    setting.Show();
+                    Assert.True(Find<CheckBox>(setting, "自动连接").Checked);
+                    Click(setting, "保存配置");
+                }
+                Assert.Contains("Autostart=True", File.ReadAllText(Vars.Instance.configfile));
+            });
+        }
     }
 }

@@ -42,6 +42,7 @@ namespace norsanor.Froms
             fullscreen_check.Checked = Vars.Instance.fullscreen;
             enhancemod_check.Checked = Vars.Instance.enhance_mode;
             bar_box.Checked = Vars.Instance.bar;
+            autostart_box.Checked = Vars.Instance.autostart;
             clib.Checked = Vars.Instance.RedirectClipboard;
             device.Checked = Vars.Instance.RedirectDrives;
             

@@ -19,7 +19,7 @@ namespace norsanor.Froms {
         private int dotCount = 0;
 
         private System.ComponentModel.IContainer? components = null;
-        private Panel panel1;
+        private FlowLayoutPanel panel1;
         private Button fresh_button;
         private Button logout;
         private Button changeinfo;
@@ -163,6 +163,8 @@ namespace norsanor.Froms {
             } catch (Exception ex) {
                 MessageBox.Show($"加载虚拟机数据时出错: {ex.Message}", "错误", 
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
+            } finally {
+                panel1.ResumeLayout();
             }
         }
 
@@ -576,7 +578,7 @@ namespace norsanor.Froms {
 
         private void InitializeComponent() {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Vmlist));
-            this.panel1 = new Panel();
+            this.panel1 = new FlowLayoutPanel();
             this.fresh_button = new Button();
             this.logout = new Button();
             this.changeinfo = new Button();
@@ -584,6 +586,7 @@ namespace norsanor.Froms {
             // 
             // panel1
             // 
+            this.panel1.AutoScroll = true;
             this.panel1.BackColor = Color.Transparent;
             this.panel1.Location = new Point(31, 112);
             this.panel1.Name = "panel1";
