@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -60,6 +61,33 @@ namespace norsanor.Tests
                 }
                 Assert.Contains("Autostart=True", File.ReadAllText(Vars.Instance.configfile));
             });
+        }
+
+        [Fact]
+        public void FullscreenCoversTheScreenAndSettingsRestoresTheLoginWindowAtOnce()
+        {
+            using (var server = new ApiServer())
+                Run(server, () =>
+                {
+                    Vars.Instance.fullscreen = true;
+                    var login = new Login();
+                    login.Show();
+                    Assert.Equal(Screen.PrimaryScreen.Bounds, login.Bounds);
+                    Assert.Equal(FormBorderStyle.None, login.FormBorderStyle);
+
+                    WhenShown<Setting>(setting =>
+                    {
+                        Find<CheckBox>(setting, "全屏").Checked = false;
+                        setting.Close();
+                    });
+                    Click(login, "设置");
+                    Assert.Equal(new Size(1000, 600), login.Size);
+                    Assert.Equal(FormBorderStyle.Sizable, login.FormBorderStyle);
+
+                    Vars.Instance.fullscreen = true;
+                    Vmlist list = LogIn("alice", "alice123", 2);
+                    Assert.Equal(FormBorderStyle.None, list.FormBorderStyle);
+                });
         }
     }
 }
