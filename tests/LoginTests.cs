@@ -36,11 +36,11 @@ namespace norsanor.Tests
             using (var server = new ApiServer())
                 Run(server, () =>
                 {
-                    Vmlist list = LogIn("alice", "alice123", 2);
+                    Assert.NotNull(LogIn("alice", "alice123", 2));
                     Assert.False(string.IsNullOrEmpty(Vars.Instance.token));
                     Assert.Equal("1", Vars.Instance.userId);
                     Assert.Equal("hyperv", Vars.Instance.backendtype);
-                    Assert.False(Open<Login>() != null);
+                    Assert.Null(Open<Login>());
                     Assert.Contains("Username=alice", File.ReadAllText(Vars.Instance.configfile));
                 });
         }
