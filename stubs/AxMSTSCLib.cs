@@ -32,6 +32,9 @@ namespace AxMSTSCLib
 
         public event IMsTscAxEvents_OnDisconnectedEventHandler OnDisconnected;
 
+        // Mono keeps a docked control at its own size inside an auto-sized form: room for both lines.
+        protected override Size DefaultSize => new Size(400, 100);
+
         public void BeginInit() { }
 
         public void EndInit() { }
