@@ -103,6 +103,10 @@ namespace norsanor.Tests
                     });
                     Click(list, "修改密码");
                     Assert.Contains("success", server.Send(HttpMethod.Post, "/api/login", null, "username", "alice", "password", "n3w-pass"));
+
+                    Vars.Instance.server = null;
+                    Click(list, "修改密码");
+                    Assert.Contains("服务器地址未设置", Messages);
                     Vars._Instance = new Vars();
                     Config.Load_config();
                     Assert.Equal("n3w-pass", Vars.Instance.Password);

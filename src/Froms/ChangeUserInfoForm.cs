@@ -44,7 +44,9 @@ namespace norsanor.Froms
             else
             {
                 MessageBox.Show("服务器地址未设置", "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                this.Close();
+                // Closing before the window exists would dispose the form under its caller's
+                // ShowDialog, so it closes once loaded.
+                this.Load += (s, e) => this.Close();
             }
         }
 
