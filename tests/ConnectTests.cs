@@ -34,6 +34,14 @@ namespace norsanor.Tests
             return Path.Combine(Path.GetTempPath(), uuid + ".rdp");
         }
 
+        /// <summary>A copy of stubs/seed.json with one text replaced.</summary>
+        private static string Seed(string text, string replacement)
+        {
+            string seed = Path.GetTempFileName();
+            File.WriteAllText(seed, File.ReadAllText(Path.Combine(ApiServer.Root, "stubs", "seed.json")).Replace(text, replacement));
+            return seed;
+        }
+
         /// <summary>Waits for mstsc to be started on the VM's .rdp file and returns the file.</summary>
         private string Launched(string uuid)
         {
@@ -117,13 +125,23 @@ namespace norsanor.Tests
                     LogIn("bob", "bob123", 1);
                     Assert.Contains("full address:s:127.0.0.13", Launched(Bob));
                 });
+
+            string seed = Seed("[\"127.0.0.13\"]", "[]");
+            using (var server = new ApiServer(seed))
+                Run(server, () =>
+                {
+                    Vars.Instance.autostart = true;
+                    Vmlist list = LogIn("bob", "bob123", 1);
+                    Assert.Contains(Messages, m => m.StartsWith("连接虚拟机失败"));
+                    Assert.True(Find<Button>(list, "刷新").Enabled);
+                });
+            File.Delete(seed);
         }
 
         [Fact]
         public void AnotherBackendOffersOnlyRdp()
         {
-            string seed = Path.GetTempFileName();
-            File.WriteAllText(seed, File.ReadAllText(Path.Combine(ApiServer.Root, "stubs", "seed.json")).Replace("\"hyperv\"", "\"proxmox\""));
+            string seed = Seed("\"hyperv\"", "\"proxmox\"");
             using (var server = new ApiServer(seed))
                 Run(server, () =>
                 {

@@ -136,19 +136,24 @@ namespace norsanor.Froms {
                     
                     // 自动启动逻辑
                     if (_autostart) {
-                        ShowLoading();
-                        // This branch runs only when data is a single object, so uuid and status
-                        // come straight from it.
-                        string uuid = responseData.data.uuid;
-                        string status = responseData.data.status;
-                        
-                        if (Vars.Instance.preferred_connection == "console") {
-                            await ConnectViaConsole(uuid, status);
-                        } else {
-                            await ConnectViaRdp(uuid, status);
+                        try {
+                            ShowLoading();
+                            // This branch runs only when data is a single object, so uuid and
+                            // status come straight from it.
+                            string uuid = responseData.data.uuid;
+                            string status = responseData.data.status;
+                            
+                            if (Vars.Instance.preferred_connection == "console") {
+                                await ConnectViaConsole(uuid, status);
+                            } else {
+                                await ConnectViaRdp(uuid, status);
+                            }
+                        } catch (Exception ex) {
+                            MessageBox.Show($"连接虚拟机失败: {ex.Message}", "错误", 
+                                MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        } finally {
+                            HideLoading();
                         }
-                        
-                        HideLoading();
                     }
                     // The flag is cleared after the first single-VM load, so later reloads from
                     // refresh or power actions do not connect again. When the server returns an
