@@ -42,10 +42,13 @@ namespace norsanor.Tests
             return seed;
         }
 
-        /// <summary>Waits for mstsc to be started on the VM's .rdp file and returns the file.</summary>
+        /// <summary>
+        /// Waits for mstsc to be started on the VM's .rdp file and to read it whole (test.sh puts a
+        /// space in the temp folder's path), and returns the file.
+        /// </summary>
         private string Launched(string uuid)
         {
-            WaitUntil(() => File.ReadAllText(mstscLog).Contains("mstsc.exe " + RdpFile(uuid) + " /admin"));
+            WaitUntil(() => File.Exists(RdpFile(uuid)) && File.ReadAllText(mstscLog).Contains("mstsc.exe " + RdpFile(uuid) + " /admin\n" + File.ReadAllText(RdpFile(uuid))));
             return File.ReadAllText(RdpFile(uuid));
         }
 

@@ -156,7 +156,7 @@ namespace norsanor.Froms
                 Process.Start(new ProcessStartInfo
                 {
                     FileName = "mstsc.exe",
-                    Arguments = rdpFilePath + " /admin"
+                    Arguments = "\"" + rdpFilePath + "\" /admin"
                 });
             }
             catch (Exception ex)
