@@ -37,8 +37,10 @@ namespace norsanor.Tests
                     Vmlist list = LogIn("alice", "alice123", 2);
                     server.Send(HttpMethod.Post, "/api/vm/7a2b3c4d-5e6f-4a1b-9c2d-3e4f5a6b7c8d/power/start", Vars.Instance.token);
                     Assert.Equal("状态: 已关机", Status(list, "alice-win11"));
+                    VmCard old = Card(list, "alice-win11");
                     Click(list, "刷新");
                     WaitUntil(() => Status(list, "alice-win11") == "状态: 运行中");
+                    Assert.True(old.IsDisposed);
                 });
         }
 

@@ -85,6 +85,7 @@ namespace norsanor.Froms {
             try {
                 panel1.SuspendLayout();
                 panel1.Controls.Clear();
+                foreach (var oldCard in vmCards) oldCard.Dispose();
                 vmCards.Clear();
                 
                 var headers = new Dictionary<string, string>();
