@@ -13,6 +13,7 @@ namespace norsanor
 
         private Label lblName;
         private Label lblUuid;
+        private ToolTip tipUuid;
         private Label lblStatus;
         private Panel pnlDivider;
         private Button btnConnect;
@@ -60,6 +61,8 @@ namespace norsanor
             lblUuid.ForeColor = Color.Gray;
             lblUuid.Text = "UUID: ";
             this.Controls.Add(lblUuid);
+            tipUuid = new ToolTip();
+            this.Disposed += (s, e) => tipUuid.Dispose();
 
             lblStatus = new Label();
             lblStatus.AutoSize = false;
@@ -160,8 +163,7 @@ namespace norsanor
                 // Substring calls in range, and the tooltip holds the full ID.
                 string shortUuid = uuid.Substring(0, 8) + "..." + uuid.Substring(uuid.Length - 4);
                 lblUuid.Text = "UUID: " + shortUuid;
-                ToolTip tip = new ToolTip();
-                tip.SetToolTip(lblUuid, uuid);
+                tipUuid.SetToolTip(lblUuid, uuid);
             }
             else
             {
@@ -247,7 +249,7 @@ namespace norsanor
             // One pixel smaller than the control, so the 1-pixel border falls inside the clip
             // region.
             Rectangle rect = new Rectangle(0, 0, this.Width - 1, this.Height - 1);
-            System.Drawing.Drawing2D.GraphicsPath path = new System.Drawing.Drawing2D.GraphicsPath();
+            using System.Drawing.Drawing2D.GraphicsPath path = new System.Drawing.Drawing2D.GraphicsPath();
             path.AddArc(rect.X, rect.Y, radius * 2, radius * 2, 180, 90);
             path.AddArc(rect.Width - radius * 2, rect.Y, radius * 2, radius * 2, 270, 90);
             path.AddArc(rect.Width - radius * 2, rect.Height - radius * 2, radius * 2, radius * 2, 0, 90);
