@@ -138,7 +138,7 @@ namespace norsanor.Froms
             }
             if (Vars.Instance.RedirectDrives)
             {
-                rdp += "\r\n" + "camerastoredirect:s:*" + "\r\n"  + "devicestoredirect:s:*" + "\r\n" + "redirectposdevices:i:0" + "\r\n" + "usbdevicestoredirect:*" + "\r\n" + "redirectprinters:i:1" + "\r\n" + "drivestoredirect:s:*";
+                rdp += "\r\n" + "camerastoredirect:s:*" + "\r\n"  + "devicestoredirect:s:*" + "\r\n" + "redirectposdevices:i:0" + "\r\n" + "usbdevicestoredirect:s:*" + "\r\n" + "redirectprinters:i:1" + "\r\n" + "drivestoredirect:s:*";
             }
 
             #endregion
