@@ -17,9 +17,9 @@ namespace norsanor.Froms
 
         private System.ComponentModel.IContainer components;
 
-        public Rdp(bool hyerv,string vmid,string vmip, string username, string pass)
+        public Rdp(bool hyperv,string vmid,string vmip, string username, string pass)
         {
-            _hyperv = hyerv;
+            _hyperv = hyperv;
             _vmid = vmid;
             _vmip = vmip;
             _username = username;

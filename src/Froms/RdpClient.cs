@@ -45,7 +45,7 @@ namespace norsanor.Froms
         /// Builds the connection text from fixed settings plus the options in Vars.Instance, writes
         /// it to the temp folder, then opens it in the client.
         /// </summary>
-        public void CreateRdp(bool hyerv, string vmid, string vmip, string username, string pass)
+        public void CreateRdp(bool hyperv, string vmid, string vmip, string username, string pass)
         {
             string pw = GetRdpPassWord(pass);
             string rdp =
@@ -84,7 +84,7 @@ namespace norsanor.Froms
             #region RDP会话
             rdp += "\r\n" + "full address:s:" + vmip;
             
-            if (hyerv)
+            if (hyperv)
             {
                 if (Vars.Instance.enhance_mode)
                 {
