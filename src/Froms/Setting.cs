@@ -22,7 +22,7 @@ namespace norsanor.Froms
 
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.Label label1;
-        private System.Windows.Forms.TextBox textBox1;
+        private System.Windows.Forms.TextBox server_box;
         private System.Windows.Forms.CheckBox fullscreen_check;
         private System.Windows.Forms.Button save_button;
         private System.Windows.Forms.CheckBox enhancemod_check;
@@ -30,7 +30,7 @@ namespace norsanor.Froms
         private System.Windows.Forms.CheckBox autostart_box;
         private System.Windows.Forms.CheckBox device;
         private System.Windows.Forms.Label label2;
-        private System.Windows.Forms.CheckBox clib;
+        private System.Windows.Forms.CheckBox clipboard_box;
         
         public Setting()
         {
@@ -38,12 +38,12 @@ namespace norsanor.Froms
             // them. A checked fullscreen box therefore re-applies full screen to the login window.
             InitializeComponent();
             this.Text = "设置 版本号: " + Vars.Instance.version;
-            textBox1.Text = Vars.Instance.server;
+            server_box.Text = Vars.Instance.server;
             fullscreen_check.Checked = Vars.Instance.fullscreen;
             enhancemod_check.Checked = Vars.Instance.enhance_mode;
             bar_box.Checked = Vars.Instance.bar;
             autostart_box.Checked = Vars.Instance.autostart;
-            clib.Checked = Vars.Instance.RedirectClipboard;
+            clipboard_box.Checked = Vars.Instance.RedirectClipboard;
             device.Checked = Vars.Instance.RedirectDrives;
             
             // 添加首选连接方式设置
@@ -203,10 +203,10 @@ namespace norsanor.Froms
             }
         }
 
-        private void textBox1_TextChanged(object sender, EventArgs e)
+        private void server_box_TextChanged(object sender, EventArgs e)
         {
             // Runs on every keystroke and stores the text as typed.
-            Vars.Instance.server = textBox1.Text;
+            Vars.Instance.server = server_box.Text;
         }
 
 
@@ -264,14 +264,14 @@ namespace norsanor.Froms
             Vars.Instance.bar = bar_box.Checked;
         }
 
-        private void checkBox1_CheckedChanged(object sender, EventArgs e)
+        private void autostart_box_CheckedChanged(object sender, EventArgs e)
         {
             Vars.Instance.autostart = autostart_box.Checked;
         }
 
-        private void clib_CheckedChanged(object sender, EventArgs e)
+        private void clipboard_box_CheckedChanged(object sender, EventArgs e)
         {
-            Vars.Instance.RedirectClipboard = clib.Checked;
+            Vars.Instance.RedirectClipboard = clipboard_box.Checked;
         }
 
         private void device_CheckedChanged(object sender, EventArgs e)
@@ -294,7 +294,7 @@ namespace norsanor.Froms
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Setting));
             label1 = new Label();
-            textBox1 = new TextBox();
+            server_box = new TextBox();
             fullscreen_check = new CheckBox();
             save_button = new Button();
             enhancemod_check = new CheckBox();
@@ -302,7 +302,7 @@ namespace norsanor.Froms
             autostart_box = new CheckBox();
             device = new CheckBox();
             label2 = new Label();
-            clib = new CheckBox();
+            clipboard_box = new CheckBox();
             SuspendLayout();
             // 
             // label1
@@ -314,13 +314,13 @@ namespace norsanor.Froms
             label1.TabIndex = 0;
             label1.Text = "服务器地址：";
             // 
-            // textBox1
+            // server_box
             // 
-            textBox1.Location = new System.Drawing.Point(132, 66);
-            textBox1.Name = "textBox1";
-            textBox1.Size = new System.Drawing.Size(180, 21);
-            textBox1.TabIndex = 1;
-            textBox1.TextChanged += textBox1_TextChanged;
+            server_box.Location = new System.Drawing.Point(132, 66);
+            server_box.Name = "server_box";
+            server_box.Size = new System.Drawing.Size(180, 21);
+            server_box.TabIndex = 1;
+            server_box.TextChanged += server_box_TextChanged;
             // 
             // fullscreen_check
             // 
@@ -374,7 +374,7 @@ namespace norsanor.Froms
             autostart_box.TabIndex = 7;
             autostart_box.Text = "自动连接";
             autostart_box.UseVisualStyleBackColor = true;
-            autostart_box.CheckedChanged += checkBox1_CheckedChanged;
+            autostart_box.CheckedChanged += autostart_box_CheckedChanged;
             // 
             // device
             // 
@@ -396,23 +396,23 @@ namespace norsanor.Froms
             label2.TabIndex = 9;
             label2.Text = "重定向：";
             // 
-            // clib
+            // clipboard_box
             // 
-            clib.AutoSize = true;
-            clib.Location = new System.Drawing.Point(168, 161);
-            clib.Name = "clib";
-            clib.Size = new System.Drawing.Size(96, 16);
-            clib.TabIndex = 10;
-            clib.Text = "剪切板重定向";
-            clib.UseVisualStyleBackColor = true;
-            clib.CheckedChanged += clib_CheckedChanged;
+            clipboard_box.AutoSize = true;
+            clipboard_box.Location = new System.Drawing.Point(168, 161);
+            clipboard_box.Name = "clipboard_box";
+            clipboard_box.Size = new System.Drawing.Size(96, 16);
+            clipboard_box.TabIndex = 10;
+            clipboard_box.Text = "剪切板重定向";
+            clipboard_box.UseVisualStyleBackColor = true;
+            clipboard_box.CheckedChanged += clipboard_box_CheckedChanged;
             // 
             // Setting
             // 
             AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
             AutoScaleMode = AutoScaleMode.Font;
             ClientSize = new System.Drawing.Size(456, 386);
-            Controls.Add(clib);
+            Controls.Add(clipboard_box);
             Controls.Add(label2);
             Controls.Add(device);
             Controls.Add(autostart_box);
@@ -420,7 +420,7 @@ namespace norsanor.Froms
             Controls.Add(enhancemod_check);
             Controls.Add(save_button);
             Controls.Add(fullscreen_check);
-            Controls.Add(textBox1);
+            Controls.Add(server_box);
             Controls.Add(label1);
             Icon = (System.Drawing.Icon)resources.GetObject("$this.Icon");
             MaximizeBox = false;
