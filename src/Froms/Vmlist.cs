@@ -19,7 +19,7 @@ namespace norsanor.Froms {
         private int dotCount = 0;
 
         private System.ComponentModel.IContainer? components = null;
-        private FlowLayoutPanel panel1;
+        private FlowLayoutPanel vmPanel;
         private Button fresh_button;
         private Button logout;
         private Button changeinfo;
@@ -59,32 +59,32 @@ namespace norsanor.Froms {
             // cards.
             typeof(Panel).InvokeMember("DoubleBuffered",
                 System.Reflection.BindingFlags.SetProperty | System.Reflection.BindingFlags.Instance |
-                System.Reflection.BindingFlags.NonPublic, null, panel1, new object[] { true });
+                System.Reflection.BindingFlags.NonPublic, null, vmPanel, new object[] { true });
         }
 
         /// <summary>
         /// The panel starts at 30% of the client height, fills the remaining 70%, and has 50 px
         /// side margins. At 800x450 it sits at (50,135) with size 700x315.
         /// </summary>
-        private void CenterLoginPanel() {
-            panel1.Height = (int)(this.ClientSize.Height * 0.7);  
+        private void CenterVmPanel() {
+            vmPanel.Height = (int)(this.ClientSize.Height * 0.7);  
             
             int panelX = 50;  
             int panelY = (int)(this.ClientSize.Height * 0.3); 
-            panel1.Width = this.ClientSize.Width - 100;  
+            vmPanel.Width = this.ClientSize.Width - 100;  
             
-            panel1.Location = new Point(panelX, panelY);
+            vmPanel.Location = new Point(panelX, panelY);
         }
 
         private async void Vmlist_Load(object? sender, EventArgs e) {
             await LoadVirtualMachines();
-            CenterLoginPanel();
+            CenterVmPanel();
         }
 
         private async Task LoadVirtualMachines() {
             try {
-                panel1.SuspendLayout();
-                panel1.Controls.Clear();
+                vmPanel.SuspendLayout();
+                vmPanel.Controls.Clear();
                 foreach (var oldCard in vmCards) oldCard.Dispose();
                 vmCards.Clear();
                 
@@ -163,14 +163,14 @@ namespace norsanor.Froms {
                 }
                 
                 foreach (var card in tempCards) {
-                    panel1.Controls.Add(card);
+                    vmPanel.Controls.Add(card);
                     vmCards.Add(card);
                 }
             } catch (Exception ex) {
                 MessageBox.Show($"加载虚拟机数据时出错: {ex.Message}", "错误", 
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
             } finally {
-                panel1.ResumeLayout();
+                vmPanel.ResumeLayout();
             }
         }
 
@@ -393,7 +393,7 @@ namespace norsanor.Froms {
         }
 
         private void Vmlist_Resize(object? sender, EventArgs e) {
-            CenterLoginPanel();
+            CenterVmPanel();
             PositionLogoutButton();
         }
 
@@ -584,20 +584,20 @@ namespace norsanor.Froms {
 
         private void InitializeComponent() {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Vmlist));
-            this.panel1 = new FlowLayoutPanel();
+            this.vmPanel = new FlowLayoutPanel();
             this.fresh_button = new Button();
             this.logout = new Button();
             this.changeinfo = new Button();
             this.SuspendLayout();
             // 
-            // panel1
+            // vmPanel
             // 
-            this.panel1.AutoScroll = true;
-            this.panel1.BackColor = Color.Transparent;
-            this.panel1.Location = new Point(31, 112);
-            this.panel1.Name = "panel1";
-            this.panel1.Size = new Size(738, 177);
-            this.panel1.TabIndex = 0;
+            this.vmPanel.AutoScroll = true;
+            this.vmPanel.BackColor = Color.Transparent;
+            this.vmPanel.Location = new Point(31, 112);
+            this.vmPanel.Name = "vmPanel";
+            this.vmPanel.Size = new Size(738, 177);
+            this.vmPanel.TabIndex = 0;
             // 
             // fresh_button
             // 
@@ -639,7 +639,7 @@ namespace norsanor.Froms {
             this.Controls.Add(this.changeinfo);
             this.Controls.Add(this.fresh_button);
             this.Controls.Add(this.logout);
-            this.Controls.Add(this.panel1);
+            this.Controls.Add(this.vmPanel);
             this.DoubleBuffered = true;
             this.Icon = (Icon)resources.GetObject("$this.Icon");
             this.Name = "Vmlist";
