@@ -88,8 +88,6 @@ namespace norsanor.Froms {
                 foreach (var oldCard in vmCards) oldCard.Dispose();
                 vmCards.Clear();
                 
-                var headers = new Dictionary<string, string>();
-                
                 string vmRes = await HttpUtils.GetAsync($"{baseUrl}/api/vm", Vars.Instance.token);
                 // Returning here leaves the panel empty, since it was cleared above.
                 if (vmRes == null) {

@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Text;
 using Microsoft.Win32;
 using System.Security.Cryptography;
-using System.Text;
 
 namespace norsanor.Froms
 {
