@@ -110,7 +110,7 @@ namespace norsanor.Froms
                             if (value == "mstsc" || value == "axrdp")
                             {
                                 int systemver = new Config().GetRealWindowsVersion();
-                                if (systemver <= 0x3f)
+                                if (systemver <= 63)
                                     Vars.Instance.rdp_tool = "mstsc";
                                 else
                                     Vars.Instance.rdp_tool = value;
@@ -161,45 +161,45 @@ namespace norsanor.Froms
                         releaseIdNum = int.Parse(releaseId);
                         if (releaseIdNum <= 1909)
                         {
-                            return 0x63;
+                            return 99;
                         }
                         else if (releaseIdNum >= 2006)
                         {
-                            return 0x65;
+                            return 101;
                         }
                         else if (releaseIdNum < 2006)
                         {
-                            return 0x64;
+                            return 100;
                         }
                         else
                         {
-                            return 0x63;
+                            return 99;
                         }
                     }
                     else
                     {
-                        return 0x63;
+                        return 99;
                     }
                 }
                 else if (productName.Contains("Windows 8.1"))
                 {
                     System.Console.WriteLine("检测到Windows 8.1");
-                    return 0x3f;
+                    return 63;
                 }
                 else if (productName.Contains("Windows 8"))
                 {
                     System.Console.WriteLine("检测到Windows 8");
-                    return 0x3e;
+                    return 62;
                 }
                 else if (productName.Contains("Windows 7"))
                 {
                     System.Console.WriteLine("检测到Windows 7");
-                    return 0x3d;
+                    return 61;
                 }
                 else if (productName.Contains("Windows Vista"))
                 {
                     System.Console.WriteLine("检测到Windows Vista");
-                    return 0x3c;
+                    return 60;
                 }
                 else
                 {
