@@ -9,7 +9,7 @@ namespace norsanor.Froms
 {
     public class Config
     {
-        public static void Save_config(bool q)
+        public static void Save_config(bool showMessage)
         {
 
             Vars.Instance.configfile = Path.GetDirectoryName(Environment.GetFolderPath(Environment.SpecialFolder.Personal)) + "\\pxvdiconfig.ini";
@@ -38,7 +38,7 @@ namespace norsanor.Froms
                 iniContent.AppendLine($"RedirectClipboard={Vars.Instance.RedirectClipboard}");
                 iniContent.AppendLine($"RedirectDrives={Vars.Instance.RedirectDrives}");
                 File.WriteAllText(Vars.Instance.configfile, iniContent.ToString());
-                if (q) System.Windows.Forms.MessageBox.Show("配置文件已保存", "提示", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
+                if (showMessage) System.Windows.Forms.MessageBox.Show("配置文件已保存", "提示", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
             }
             catch (Exception ex)
             {
